@@ -33,10 +33,10 @@ namespace Tests
             host.Abort();
         }
 
-        KSoVertm Conectado(string usuario = "ana")
+        KSoVertm Conectado()
         {
             servidor.Set_Appserver("localhost", puerto);
-            servidor.ProgramLogin(new object[] { usuario }, out object datos, out string error);
+            servidor.ProgramLogin(new object[] { "ana" }, out object datos, out string error);
             return servidor;
         }
 
