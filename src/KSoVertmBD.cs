@@ -109,13 +109,8 @@ namespace KSoVertmBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (data == null)
-                {
-                    return DBNull.Value;
-                }
-                return data;
+                // A timeout is not retried, because the server may already have applied the delta.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
@@ -557,9 +552,8 @@ namespace KSoVertmBD
             }
             catch (CommunicationException ex)
             {
-                // The SQL call is retried once after re-login both on a connection loss and on a
-                // timeout. After a timeout the first attempt may already have run on the server,
-                // so the statement can run twice.
+                // The SQL call is retried once after re-login on a connection loss. A timeout is
+                // not retried, because the statement may already have run on the server.
                 InicializaServer();
                 object[] pArray = (object[])pDataIN;
                 var result = com.EjecutarSQL(pArray, out object[] data, out pStError);
@@ -568,11 +562,7 @@ namespace KSoVertmBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                object[] pArray = (object[])pDataIN;
-                var result = com.EjecutarSQL(pArray, out object[] data, out pStError);
-                pDataOUT = data;
-                return result;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -3,8 +3,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using AppServer;
 using KSoVertmBD;
+using KSoVertmBD.ServiceReference;
 using Xunit;
 
 namespace Tests
@@ -21,11 +23,17 @@ namespace Tests
 
         public KSoVertmTests()
         {
+            puerto = PuertoLibre().ToString();
+            host = ServidorAplicacion.Abrir(int.Parse(puerto));
+        }
+
+        static int PuertoLibre()
+        {
             var libre = new TcpListener(IPAddress.Loopback, 0);
             libre.Start();
-            puerto = ((IPEndPoint)libre.LocalEndpoint).Port.ToString();
+            int numero = ((IPEndPoint)libre.LocalEndpoint).Port;
             libre.Stop();
-            host = ServidorAplicacion.Abrir(int.Parse(puerto));
+            return numero;
         }
 
         public void Dispose()
@@ -162,11 +170,7 @@ namespace Tests
             Assert.Equal("paquete", s.AS_GetRecords("cuentas", -1, out int recibidos, 0, null, ref parametros, ref owner));
 
             ReiniciarServidor();
-            Assert.Equal(0, s.EjecutarSQL(new object[] { "SELECT 2" }, out object datos, out string error));
-            Assert.Equal(new object[] { null, "SELECT 2" }, datos);
-
-            ReiniciarServidor();
-            var ex = Assert.Throws<COMException>(() => s.Generic(DBNull.Value, out datos));
+            var ex = Assert.Throws<COMException>(() => s.Generic(DBNull.Value, out object datos));
             Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
         }
 
@@ -181,12 +185,106 @@ namespace Tests
         }
 
         [Fact]
+        public void TiempoAgotado_CambiosYaHechosNoSeRepiten()
+        {
+            using (var intermediario = new Intermediario())
+            {
+                servidor.Set_Appserver("localhost", intermediario.Puerto);
+                servidor.ProgramLogin(new object[] { "ana" }, out object datos, out string error);
+                object owner = "";
+                intermediario.CortarRespuesta = true;
+                var ex = Assert.Throws<COMException>(() => servidor.AS_ApplyUpdates("saldos", "paquete", -1, out int errores, ref owner));
+                Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+                Assert.Contains("saldos", ((string)Conectado().AS_GetProviderNames()).Split(','));
+
+                servidor.Set_Appserver("localhost", intermediario.Puerto);
+                servidor.ProgramLogin(new object[] { "ana" }, out datos, out error);
+                intermediario.CortarRespuesta = true;
+                ex = Assert.Throws<COMException>(() => servidor.EjecutarSQL(new object[] { "INSERT INTO saldos VALUES (1)" }, out datos, out error));
+                Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// A stand-in server reached through a loopback relay. When CortarRespuesta is set, the relay
+        /// drops the connection at the server's next answer: the server has done the call and the
+        /// client gets no answer, which Mono reports as a timeout.
+        /// </summary>
+        class Intermediario : IDisposable
+        {
+            readonly TcpListener escucha = new TcpListener(IPAddress.Loopback, 0);
+            readonly ServiceHost servidorAplicacion = new ServiceHost(typeof(ServidorAplicacion));
+            public volatile bool CortarRespuesta;
+            public string Puerto => ((IPEndPoint)escucha.LocalEndpoint).Port.ToString();
+
+            public Intermediario()
+            {
+                escucha.Start();
+                int puertoServidor = PuertoLibre();
+                // The endpoint address names the relay's port, because the client writes it into
+                // every message.
+                servidorAplicacion.AddServiceEndpoint(typeof(IKSoVertmWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + Puerto + "/IKSoVertmWCF", new Uri("net.tcp://" + IPAddress.Loopback + ":" + puertoServidor + "/IKSoVertmWCF"));
+                servidorAplicacion.Open();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            var cliente = escucha.AcceptTcpClient();
+                            var destino = new TcpClient();
+                            destino.Connect(IPAddress.Loopback, puertoServidor);
+                            Pasar(cliente, destino, false);
+                            Pasar(destino, cliente, true);
+                        }
+                    }
+                    catch (SocketException)
+                    {
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            void Pasar(TcpClient de, TcpClient a, bool respuestas)
+            {
+                new Thread(() =>
+                {
+                    var bloque = new byte[65536];
+                    int leidos;
+                    try
+                    {
+                        while ((leidos = de.GetStream().Read(bloque, 0, bloque.Length)) > 0)
+                        {
+                            if (respuestas && CortarRespuesta)
+                            {
+                                CortarRespuesta = false;
+                                break;
+                            }
+                            a.GetStream().Write(bloque, 0, leidos);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    de.Close();
+                    a.Close();
+                }) { IsBackground = true }.Start();
+            }
+
+            public void Dispose()
+            {
+                escucha.Stop();
+                servidorAplicacion.Abort();
+            }
+        }
+
+        [Fact]
         public void SesionCaida_ReingresoRechazadoLevantaElErrorDelServidor()
         {
             var s = Conectado();
             s.ProgramLogin(new object[] { "" }, out object datos, out string error);
             ReiniciarServidor();
-            var ex = Assert.Throws<COMException>(() => s.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
+            object parametros = "", owner = "";
+            var ex = Assert.Throws<COMException>(() => s.AS_GetRecords("cuentas", -1, out int recibidos, 0, "", ref parametros, ref owner));
             Assert.Equal("Usuario requerido", ex.Message);
         }
 
