@@ -69,8 +69,12 @@ namespace KSoVertmBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // A new channel replaces the old one on every call; the old one is left as it was and
-            // is not closed here.
+            // A new channel replaces the old one on every call; the old one is aborted, because its
+            // session is not used again.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKSoVertmWCF>(valueA, valueB).Channel;
         }
 
@@ -346,18 +350,18 @@ namespace KSoVertmBD
             }
             catch (CommunicationException ex)
             {
-                // Connection or timeout failures during login return 0 with the exception text in
-                // p_txtError. InicializaServer treats only 1 as failure, so a login that failed
-                // this way does not stop the retry that follows.
+                // Connection or timeout failures during login return 1, as a refused login, with the
+                // exception text in p_txtError, so InicializaServer raises that text instead of
+                // retrying without a session.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
