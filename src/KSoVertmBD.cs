@@ -12,7 +12,7 @@ namespace KSoVertmBD
     [Guid("A5A67957-FFDE-4656-86CC-B44A2483D0EF")]
     public interface IKSoVertm
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -36,7 +36,7 @@ namespace KSoVertmBD
         IKSoVertmWCF com;
         object g_data_in, g_data_out;
         String g_Txterror;
-        String g_valueA, g_valueB;
+        String g_Servidor, g_Puerto;
 
         /// <summary>
         /// Text appended to the exception type name when a timeout or connection loss is reported
@@ -56,7 +56,7 @@ namespace KSoVertmBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Puerto);
             // A result of 1 is treated as a failed login, and the server's error text is raised to
             // the caller instead of the retried call running without a session.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -64,10 +64,10 @@ namespace KSoVertmBD
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Puerto = pStPuerto;
 
             // A new channel replaces the old one on every call; the old one is aborted, because its
             // session is not used again.
@@ -75,7 +75,7 @@ namespace KSoVertmBD
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKSoVertmWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKSoVertmWCF>(pStServidor, pStPuerto).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
