@@ -1,6 +1,5 @@
 using Midas;
 using System;
-using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KSoVertmBD.ServiceReference;
@@ -98,7 +97,7 @@ namespace KSoVertmBD
                 // no retry is made, since repeating the call would produce the same fault.
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 // A connection loss usually means the session-bound channel is dead, so the client
                 // logs in again and repeats the update once. A second failure is not caught here
@@ -139,7 +138,7 @@ namespace KSoVertmBD
 
             object[] prms;
 
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 prms = (object[])Params;
             }
@@ -164,7 +163,7 @@ namespace KSoVertmBD
 
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 // Same re-login and single retry as in AS_ApplyUpdates, reusing the already
                 // prepared prms array.
@@ -173,7 +172,7 @@ namespace KSoVertmBD
                 Params = "";
                 return data;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 var data = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref prms, ref OwnerData);
@@ -212,7 +211,7 @@ namespace KSoVertmBD
 
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, data);
@@ -239,7 +238,7 @@ namespace KSoVertmBD
 
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -265,7 +264,7 @@ namespace KSoVertmBD
 
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -290,7 +289,7 @@ namespace KSoVertmBD
 
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -554,7 +553,7 @@ namespace KSoVertmBD
 
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 // The SQL call is retried once after re-login on a connection loss. A timeout is
                 // not retried, because the statement may already have run on the server.
@@ -584,15 +583,15 @@ namespace KSoVertmBD
         /// </summary>
         public void Dispose()
         { 
-            if ((com != null))
+            if (com != null)
             {
-                if ((((IClientChannel)(com)).State == CommunicationState.Faulted))
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)(com)).Abort();
+                    ((IClientChannel)com).Abort();
                 }
                 else
                 {
-                    ((IClientChannel)(com)).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
         }
