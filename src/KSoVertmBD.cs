@@ -337,8 +337,7 @@ namespace KSoVertmBD
                 // The login data is kept before the call so that InicializaServer can repeat this
                 // same login later.
                 g_data_in = p_data_in;
-                object[] pArray = (object[])p_data_in;
-                var result = com.ProgramLogin(pArray, out object[] data, out p_txtError);
+                var result = com.ProgramLogin((object[])p_data_in, out object[] data, out p_txtError);
                 p_data_out = data;
                 return result;
             }
@@ -464,8 +463,7 @@ namespace KSoVertmBD
         {
             try
             {
-                object[] pArray = (object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(pArray, pStParams, pStTipUsua, pStCodUsua, out object[] data);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out object[] data);
                 pDataOUT = data;
             }
             catch (FaultException ex)
@@ -491,9 +489,7 @@ namespace KSoVertmBD
         {
             try
             {
-                object[] pArray = (object[])pDataIN;
-                var result = com.GenerarRMT(pArray);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -517,8 +513,7 @@ namespace KSoVertmBD
         {
             try
             {
-                object[] pArray = (object[])pDataIN;
-                com.AsignaEmpresa(pArray);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -543,8 +538,7 @@ namespace KSoVertmBD
         {
             try
             {
-                object[] pArray = (object[])pDataIN;
-                var result = com.EjecutarSQL(pArray, out object[] data, out pStError);
+                var result = com.EjecutarSQL((object[])pDataIN, out object[] data, out pStError);
                 pDataOUT = data;
                 return result;
             }
@@ -558,8 +552,7 @@ namespace KSoVertmBD
                 // The SQL call is retried once after re-login on a connection loss. A timeout is
                 // not retried, because the statement may already have run on the server.
                 InicializaServer();
-                object[] pArray = (object[])pDataIN;
-                var result = com.EjecutarSQL(pArray, out object[] data, out pStError);
+                var result = com.EjecutarSQL((object[])pDataIN, out object[] data, out pStError);
                 pDataOUT = data;
                 return result;
             }
